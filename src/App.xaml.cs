@@ -7,9 +7,6 @@ using System.Text;
 using System.Timers;
 using System.Windows;
 
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
-using OSDWidget.MQTT;
 using Microsoft.Win32;
 
 namespace OSDWidget
