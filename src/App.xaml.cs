@@ -142,17 +142,23 @@ namespace OSDWidget
             // window state and hides both.
             if (bLock == false)
             {
+                // Restored only while the OSD is hidden, so a show with no earlier hide leaves the
+                // settings window as the user has it.
+                if (mainWindow.Visibility != Visibility.Visible)
+                {
+                    mainWindow.PreferenceWindow.Visibility = OldState_IsVisible ? Visibility.Visible : Visibility.Hidden;
+                }
                 mainWindow.Visibility = Visibility.Visible;
-                // The saved state starts false, so a show with no earlier hide leaves the settings
-                // window hidden.
-                mainWindow.PreferenceWindow.Visibility = OldState_IsVisible ? Visibility.Visible : Visibility.Hidden;
             }
             else
             {
-                // Saved before hiding so unlock or resume can restore it. Two hide calls in a row
-                // (lock, then suspend) store the already-hidden state, so the later show keeps the
-                // settings window hidden.
-                OldState_IsVisible = mainWindow.PreferenceWindow.IsVisible;
+                // Saved before hiding so unlock or resume can restore it, and only while the OSD is
+                // still shown, so a second hide in a row (lock, then suspend) keeps the state the
+                // first one saved.
+                if (mainWindow.Visibility == Visibility.Visible)
+                {
+                    OldState_IsVisible = mainWindow.PreferenceWindow.IsVisible;
+                }
 
                 mainWindow.Visibility = Visibility.Hidden;
                 mainWindow.PreferenceWindow.Visibility = Visibility.Hidden;
