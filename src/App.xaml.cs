@@ -133,7 +133,7 @@ namespace OSDWidget
 
         }
 
-        // True: Prefervceance & MainWindow Hidden False: OSD
+        // True: PreferenceWindow & MainWindow Hidden False: OSD
         public void EnableTopMost(bool bLock)
         {
             MainWindow mainWindow = OSDWidget.MainWindow.Instance;
